@@ -55,8 +55,9 @@ while ((line = Console.ReadLine()) != null)
                 Console.WriteLine("Spawned " + thing.Label + " at " + thing.Position);
                 break;
             case "damage":
-                At<Building>(w).HitPoints -= int.Parse(w[3]);
-                Console.WriteLine(At<Building>(w).HitPoints + " hit points");
+                Building hit = At<Building>(w);
+                hit.HitPoints -= int.Parse(w[3]);
+                Console.WriteLine(hit.HitPoints + " hit points");
                 break;
             case "gizmos":
                 foreach (Command c in At<Thing>(w).GetGizmos().OfType<Command>())
@@ -73,11 +74,12 @@ while ((line = Console.ReadLine()) != null)
                 map.mapDrawer.dirty.ForEach(d => Console.WriteLine("Map mesh dirty at " + d.cell + " (" + d.flag.defName + ")"));
                 break;
             case "tick":
-                for (int i = 0; i < int.Parse(w[1]); i++)
+                for (int i = 0, ticks = int.Parse(w[1]); i < ticks; i++)
                     map.TickRare();
                 break;
             case "cell":
-                foreach (Thing t in map.listerThings.AllThings.Where(t => t.Position.Equals(Cell(w))))
+                IntVec3 cell = Cell(w);
+                foreach (Thing t in map.listerThings.AllThings.Where(t => t.Position.Equals(cell)))
                 {
                     CompRottable rot = (t as ThingWithComps)?.GetComp<CompRottable>();
                     Console.WriteLine(t.Label + " (" + t.def.defName + ", " + t.HitPoints + "/" + t.MaxHitPoints + " hp)"

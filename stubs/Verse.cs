@@ -33,7 +33,12 @@ namespace Verse
         public T GetSettings<T>() where T : ModSettings, new() =>
             (T)(modSettings ?? (modSettings = LoadedModManager.ReadModSettings<T>(Content.FolderName, GetType().Name)));
 
-        public virtual void WriteSettings() => LoadedModManager.WriteModSettings(Content.FolderName, GetType().Name, modSettings);
+        public virtual void WriteSettings()
+        {
+            if (modSettings != null)
+                LoadedModManager.WriteModSettings(Content.FolderName, GetType().Name, modSettings);
+        }
+
         public virtual void DoSettingsWindowContents(Rect inRect) { }
         public virtual string SettingsCategory() => "";
     }
@@ -85,7 +90,7 @@ namespace Verse
                     RuntimeHelpers.RunClassConstructor(type.TypeHandle);
         }
 
-        private static string SettingsPath(string modIdentifier, string modHandleName) =>
+        public static string SettingsPath(string modIdentifier, string modHandleName) =>
             Path.Combine(ConfigFolder, "Mod_" + modIdentifier + "_" + modHandleName + ".xml");
 
         public static T ReadModSettings<T>(string modIdentifier, string modHandleName) where T : ModSettings, new()

@@ -29,7 +29,7 @@ namespace BottomlessPit.Tests
             DeepSteelAtStart = Def("BottomlessPit_Deep").costList[0].count;
         }
 
-        public static string SettingsFile => Path.Combine(LoadedModManager.ConfigFolder, "Mod_" + new DirectoryInfo(Root).Name + "_BottomlessPitMod.xml");
+        public static string SettingsFile => LoadedModManager.SettingsPath(new DirectoryInfo(Root).Name, "BottomlessPitMod");
 
         private static string FindRoot(string dir) =>
             File.Exists(Path.Combine(dir, "About", "About.xml")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar)));

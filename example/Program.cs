@@ -60,12 +60,12 @@ while ((line = Console.ReadLine()) != null)
                 Console.WriteLine(hit.HitPoints + " hit points");
                 break;
             case "gizmos":
-                foreach (Command c in At<Thing>(w).GetGizmos().OfType<Command>())
+                foreach (Command c in At<Building>(w).GetGizmos().OfType<Command>())
                     Console.WriteLine(c.defaultLabel + " | " + c.defaultDesc?.Replace("\n", " ") + " | icon: " + (c.icon == null ? "none" : c.icon.path ?? "missing"));
                 break;
             case "click":
                 string label = string.Join(" ", w.Skip(3));
-                Command gizmo = At<Thing>(w).GetGizmos().OfType<Command>().FirstOrDefault(c => c.defaultLabel.StartsWith(label, StringComparison.OrdinalIgnoreCase))
+                Command gizmo = At<Building>(w).GetGizmos().OfType<Command>().FirstOrDefault(c => c.defaultLabel.StartsWith(label, StringComparison.OrdinalIgnoreCase))
                     ?? throw new ArgumentException("No gizmo " + label);
                 Messages.Shown.Clear();
                 map.mapDrawer.dirty.Clear();

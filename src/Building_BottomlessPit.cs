@@ -77,10 +77,11 @@ namespace BottomlessPit
                         foreach (ThingDefCountClass cost in nextDef.costList)
                         {
                             // Every cost is checked before any is consumed, so a single short
-                            // material aborts the upgrade with nothing lost. The check uses the
-                            // map's resource counter, while the removal below walks every thing of
-                            // that def on the map.
-                            int available = map.resourceCounter.GetCount(cost.thingDef);
+                            // material aborts the upgrade with nothing lost. The check counts the
+                            // same things of that def on the map that the removal below walks.
+                            int available = 0;
+                            foreach (Thing t in map.listerThings.ThingsOfDef(cost.thingDef))
+                                available += t.stackCount;
                             if (available < cost.count)
                             {
                                 Messages.Message(
@@ -113,8 +114,11 @@ namespace BottomlessPit
                     // Preserve HP fraction across upgrade
                     float oldHpFraction = (float)HitPoints / MaxHitPoints;
 
-                    // Swap def and reset stuff
+                    // Swap def and reset stuff; the lister keeps things by def, so the pit leaves
+                    // it under the old def and comes back under the new one.
+                    map.listerThings.Remove(this);
                     def = nextDef;
+                    map.listerThings.Add(this);
                     // The def was swapped just above, so MaxHitPoints on the next line already
                     // reads the new tier's value.
                     SetStuffDirect(null);

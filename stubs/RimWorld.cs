@@ -2,7 +2,6 @@
 // work for those members only, so the mod can run where the game is not installed.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using Verse;
 
@@ -50,15 +49,6 @@ namespace RimWorld
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override string CompInspectStringExtra() =>
             RotProgress >= TicksToRot ? "Rotten" : "Spoils in " + (TicksUntilRotAtCurrentTemp() / 60000f).ToString("0.00") + " days";
-    }
-
-    public class ResourceCounter
-    {
-        private readonly Map map;
-
-        public ResourceCounter(Map map) => this.map = map;
-
-        public int GetCount(ThingDef rDef) => map.listerThings.ThingsOfDef(rDef).Sum(t => t.stackCount);
     }
 
     public static class MessageTypeDefOf

@@ -343,7 +343,7 @@ namespace Verse
 
         public virtual void Destroy(DestroyMode mode = DestroyMode.Vanish)
         {
-            mapInt?.listerThings.AllThings.Remove(this);
+            mapInt?.listerThings.Remove(this);
             mapInt = null;
         }
 
@@ -407,7 +407,7 @@ namespace Verse
         {
             thing.positionInt = loc;
             thing.mapInt = map;
-            map.listerThings.AllThings.Add(thing);
+            map.listerThings.Add(thing);
             return thing;
         }
     }
@@ -415,12 +415,10 @@ namespace Verse
     public class Map
     {
         public readonly ListerThings listerThings = new ListerThings();
-        public readonly ResourceCounter resourceCounter;
         public readonly MapDrawer mapDrawer;
 
         public Map()
         {
-            resourceCounter = new ResourceCounter(this);
             mapDrawer = new MapDrawer(this);
         }
 
@@ -432,10 +430,26 @@ namespace Verse
         }
     }
 
+    // Also kept by the def each thing had when added.
     public class ListerThings
     {
         public readonly List<Thing> AllThings = new List<Thing>();
-        public List<Thing> ThingsOfDef(ThingDef def) => AllThings.Where(t => t.def == def).ToList();
+        private readonly Dictionary<ThingDef, List<Thing>> byDef = new Dictionary<ThingDef, List<Thing>>();
+
+        public List<Thing> ThingsOfDef(ThingDef def) =>
+            byDef.TryGetValue(def, out List<Thing> list) ? list : (byDef[def] = new List<Thing>());
+
+        public void Add(Thing t)
+        {
+            AllThings.Add(t);
+            ThingsOfDef(t.def).Add(t);
+        }
+
+        public void Remove(Thing t)
+        {
+            AllThings.Remove(t);
+            ThingsOfDef(t.def).Remove(t);
+        }
     }
 
     public class MapDrawer

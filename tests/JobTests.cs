@@ -107,6 +107,7 @@ namespace BottomlessPit.Tests
             Assert.Equal((null, 20, 10), (steelA.Map, steelB.stackCount, wood.stackCount));
             Assert.Null(Traverse.Create(pit).Field("graphicInt").GetValue());
             Assert.Contains((pit.Position, MapMeshFlagDefOf.Buildings), map.mapDrawer.dirty);
+            Assert.Equal((false, true), (map.listerThings.ThingsOfDef(Def("BottomlessPit")).Contains(pit), map.listerThings.ThingsOfDef(pit.def).Contains(pit)));
         }
 
         [Fact]

@@ -5,6 +5,7 @@
  * saved. It always scales from the recorded base counts, so repeated calls never multiply an
  * already scaled cost.
  */
+using System.Collections.Generic;
 using HarmonyLib;
 using RimWorld;
 using UnityEngine;
@@ -20,8 +21,8 @@ namespace BottomlessPit
     public static class BottomlessPitApplier
     {
         // Store original costs so we can multiply from the base, not infinitely
-        private static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<(ThingDef def, int count)>> OriginalCosts =
-            new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<(ThingDef, int)>>();
+        private static readonly Dictionary<string, List<(ThingDef def, int count)>> OriginalCosts =
+            new Dictionary<string, List<(ThingDef, int)>>();
 
         /// <summary>
         /// Caching must come before ApplySettings, because ApplySettings overwrites the counts in
@@ -38,7 +39,7 @@ namespace BottomlessPit
                 // ApplySettings never rescales it.
                 if (def?.costList != null)
                 {
-                    var costs = new System.Collections.Generic.List<(ThingDef, int)>();
+                    var costs = new List<(ThingDef, int)>();
                     foreach (var cost in def.costList)
                     {
                         // Only the int count is stored, not the cost entry itself, because those

@@ -6,6 +6,7 @@
  * def's costList at click time, so they reflect whatever the applier last wrote.
  */
 using System.Collections.Generic;
+using System.Text;
 using HarmonyLib;
 using RimWorld;
 using UnityEngine;
@@ -26,7 +27,7 @@ namespace BottomlessPit
 
         private string BuildUpgradeDesc(ThingDef nextDef)
         {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             sb.Append("Upgrade this pit to a ").Append(nextDef.LabelCap).Append(".");
 
             sb.Append("\n\nCost: ");
@@ -96,7 +97,7 @@ namespace BottomlessPit
                             int remaining = cost.count;
                             // The list is copied because Destroy removes things from the lister's
                             // list while it is being iterated.
-                            foreach (Thing t in new System.Collections.Generic.List<Thing>(map.listerThings.ThingsOfDef(cost.thingDef)))
+                            foreach (Thing t in new List<Thing>(map.listerThings.ThingsOfDef(cost.thingDef)))
                             {
                                 if (remaining <= 0) break;
                                 // Needing 75 with stacks of 50 and 40: the first stack is
